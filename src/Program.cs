@@ -191,6 +191,7 @@ namespace RiverWareBatchRdfCombiner
             }
 
             outWriter.Close();
+            File.Delete(inFilePath);
         }
     }
 }
