@@ -73,11 +73,11 @@ namespace RiverWareBatchRdfCombiner
                             // every other file read - append to tempRDF
                             else
                             {
-                                int l2 = 0;
+                                int fileRuns;
                                 // Only lines after END_PACKAGE_PREAMBLE are written, so each later
                                 // file adds its runs without a second header.
-                                appendRDF(tmpRdf, inFile, out l2);
-                                totalRuns += l2;
+                                appendRDF(tmpRdf, inFile, out fileRuns);
+                                totalRuns += fileRuns;
                             }
 
                             filesRead++;
