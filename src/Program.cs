@@ -61,7 +61,6 @@ namespace RiverWareBatchRdfCombiner
                             if (filesRead == 0)
                             {
                                 string numberOfRunsTag = inFile.Find(item => item.Contains("number_of_runs:"));
-                                int numberOfRunsLine = inFile.IndexOf(numberOfRunsTag);
                                 // If no line holds "number_of_runs:", Find returns null and this
                                 // throws. The count goes through Int16, so a value above 32767 or
                                 // non-numeric text also throws.
@@ -114,12 +113,10 @@ namespace RiverWareBatchRdfCombiner
         private static List<string> combineRDF(List<string> rdf1, List<string> rdf2)
         {
             List<string> rdfAppended = new List<string>();
-            string line;
 
             // add rdf1 values to output
-            foreach (string line1 in rdf1)
+            foreach (string line in rdf1)
             {
-                line = line1;
                 rdfAppended.Add(line);
             }
             // find first line we want (equals the number of runs in combined file)
@@ -130,9 +127,8 @@ namespace RiverWareBatchRdfCombiner
             bool foundPreambleEnd = false;
             int rdf2Runs = 0;
             // read lines from rdf2 till end of preamble
-            foreach (string line2 in rdf2)
+            foreach (string line in rdf2)
             {
-                line = line2;
                 if (line.Contains("number_of_runs:"))
                     rdf2Runs = Convert.ToInt16(line.Split(':')[1]);
                 if (foundPreambleEnd)
