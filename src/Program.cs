@@ -100,11 +100,10 @@ namespace RiverWareBatchRdfCombiner
 
         private static List<string> readRDF(string filePath)
         {
-            List<string> rdf =
-            new List<string>();
-            foreach (string line in File.ReadLines(filePath, System.Text.Encoding.UTF8))
+            List<string> rdf = new List<string>();
+            foreach (string line in File.ReadLines(filePath, Encoding.UTF8))
             {
-                       rdf.Add(line);
+                rdf.Add(line);
             }
 
             return rdf;
@@ -138,7 +137,7 @@ namespace RiverWareBatchRdfCombiner
                     foundPreambleEnd = true;
             }
             // Change numberOfRunsLine to new value
-            rdfAppended[numberOfRunsLine] = "number_of_runs:" + (rdf1Runs + rdf2Runs).ToString("F0");     
+            rdfAppended[numberOfRunsLine] = "number_of_runs:" + (rdf1Runs + rdf2Runs).ToString("F0");
 
             return rdfAppended;
         }
@@ -155,9 +154,9 @@ namespace RiverWareBatchRdfCombiner
             bool foundPreambleEnd = false;
             foreach (string line in rdf2)
             {
-                  if (line.Contains("number_of_runs:"))
-                      nRunsRdf2  = Convert.ToInt16(line.Split(':')[1]);
-                        if (foundPreambleEnd)
+                if (line.Contains("number_of_runs:"))
+                    nRunsRdf2 = Convert.ToInt16(line.Split(':')[1]);
+                if (foundPreambleEnd)
                     rdf1.WriteLine(line);
 
                 if (line == "END_PACKAGE_PREAMBLE")
@@ -170,7 +169,7 @@ namespace RiverWareBatchRdfCombiner
 
             StreamWriter outWriter = new StreamWriter(outFilePath);
 
-            using (StreamReader sr = new StreamReader(inFilePath, System.Text.Encoding.UTF8, true))
+            using (StreamReader sr = new StreamReader(inFilePath, Encoding.UTF8, true))
             {
                 string line;
 
