@@ -35,11 +35,11 @@ namespace RiverWareBatchRdfCombiner
                     if (lineOfBatchFile.Length == 0)
                         continue;
                     // Set the results file # means it is a commented line
-                    if (lineOfBatchFile[0].ToString() == "$")
+                    if (lineOfBatchFile[0] == '$')
                         outFile = lineOfBatchFile.Replace("$", "");
                     else
                     {
-                        if (lineOfBatchFile[0].ToString() == "#")
+                        if (lineOfBatchFile[0] == '#')
                             continue;
                         // Counts only data lines, not blank, '$' or '#' lines.
                         lineNumber++;
